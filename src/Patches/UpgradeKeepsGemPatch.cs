@@ -39,7 +39,7 @@ internal static class UpgradeKeepsGemPatch
         if (__state == null || player == null) { return; }
 
         var carried = __state.Value;
-        var item = ((Humanoid)player).GetInventory().GetItemAt(carried.Position.x, carried.Position.y);
+        var item = player.GetInventory().GetItemAt(carried.Position.x, carried.Position.y);
 
         // The name guard skips whatever else now sits at that position.
         if (item == null || item.m_shared.m_name != carried.Name) { return; }
