@@ -21,7 +21,6 @@ internal static class TooltipPatch
         if (enh.IsEmpty || slot == Slot.None) { return; }
 
         var settings = SettingsSync.Current;
-        string line;
 
         if (slot == Slot.Weapon && settings.CanEnhance(slot))
         {
@@ -33,7 +32,7 @@ internal static class TooltipPatch
                 Rules.ItemOwnEffect(enh, slot, Effect.EitrUse, settings));
         }
 
-        line = "\n\n<color=" + GemColor + ">" + Enhancements.GemName(enh.Gem) + " " + Enhancement.Roman(enh.Grade) + "</color>";
+        var line = "\n\n<color=" + GemColor + ">" + Enhancements.GemName(enh.Gem) + " " + Enhancement.Roman(enh.Grade) + "</color>";
 
         if (settings.CanEnhance(slot))
         {

@@ -376,7 +376,6 @@ internal static class EnhanceTab
 
         static string Describe(Enhancement current, Enhancement next, Slot slot, EnhanceAction action, EnhanceSettings settings)
         {
-            var kind = Rules.IsArmor(slot) ? "armor" : "weapon";
             var text = current.IsEmpty ? "No gem set." : $"Now: {Enhancements.GemName(current.Gem)} {Enhancement.Roman(current.Grade)}: {Enhancements.EffectText(current.Gem, slot, current.Grade)}";
 
             if (action == EnhanceAction.Remove)
@@ -386,7 +385,7 @@ internal static class EnhanceTab
 
             text += Rules.IsArmor(slot)
                 ? "\n\nArmor bonuses from all worn pieces add up, to a cap per stat."
-                : $"\n\nWeapon bonuses work while this {kind} is in your hands.";
+                : "\n\nWeapon bonuses work while this weapon is in your hands.";
             return text + $"\nGrades: up to {Enhancement.Roman(settings.MaxGrade)}.";
         }
     }
