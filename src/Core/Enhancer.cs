@@ -5,7 +5,7 @@ namespace NorthernGemcraft.Core;
 /// Carries out an action at the station: the checks, the cost, the result.
 internal static class Enhancer
 {
-    const string Coin = "AncientCoin";
+    internal const string Coin = "AncientCoin";
 
     /// Set uses the gem chosen; the others the gem already set.
     public static Gem GemFor(EnhanceAction action, Enhancement current, Gem chosen) => action == EnhanceAction.Set ? chosen : current.Gem;

@@ -335,7 +335,7 @@ internal static class EnhanceTab
 
             var shown = 0;
             shown += ShowRequirement(__instance, player, shown, Gems.PrefabName(gem), cost.Gems);
-            shown += ShowRequirement(__instance, player, shown, "AncientCoin", cost.Coins);
+            shown += ShowRequirement(__instance, player, shown, Enhancer.Coin, cost.Coins);
             for (var i = shown; i < __instance.m_recipeRequirementList.Length; i++)
                 InventoryGui.HideRequirement(__instance.m_recipeRequirementList[i].transform);
 
