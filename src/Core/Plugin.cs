@@ -17,15 +17,15 @@ internal class Plugin : BaseUnityPlugin
     void Awake()
     {
         instance = this;
-        var d = new EnhanceSettings();
-        var enabled = Config.Bind("General", "Enabled", d.Enabled, "Gemcraft on");
+        var defaults = new EnhanceSettings();
+        var enabled = Config.Bind("General", "Enabled", defaults.Enabled, "Gemcraft on");
         detailLog = Config.Bind("General", "DetailLog", false, "Log what gemcraft does");
-        var maxGrade = Config.Bind("Gems", "MaxGrade", d.MaxGrade, "Highest grade");
-        var removeReturnsGem = Config.Bind("Gems", "RemoveReturnsGem", d.RemoveReturnsGem, "Remove gives the gem back");
-        var slots = Config.Bind("Gems", "Slots", d.Slots, "Slots whose gems work");
-        var stationLevel = Config.Bind("Gems", "StationLevel", d.StationLevel, "Station level needed (0: any)");
-        var coinsPerGrade = Config.Bind("Gems", "CoinsPerGrade", d.CoinsPerGrade, "AncientCoins per grade");
-        var caps = Config.Bind("Gems", "Caps", d.Caps, "Effect:cap pairs; costs and damage taken are capped on their decrease");
+        var maxGrade = Config.Bind("Gems", "MaxGrade", defaults.MaxGrade, "Highest grade");
+        var removeReturnsGem = Config.Bind("Gems", "RemoveReturnsGem", defaults.RemoveReturnsGem, "Remove gives the gem back");
+        var slots = Config.Bind("Gems", "Slots", defaults.Slots, "Slots whose gems work");
+        var stationLevel = Config.Bind("Gems", "StationLevel", defaults.StationLevel, "Station level needed (0: any)");
+        var coinsPerGrade = Config.Bind("Gems", "CoinsPerGrade", defaults.CoinsPerGrade, "AncientCoins per grade");
+        var caps = Config.Bind("Gems", "Caps", defaults.Caps, "Effect:cap pairs; costs and damage taken are capped on their decrease");
 
         SettingsSync.Local = () => new EnhanceSettings
         {
