@@ -126,7 +126,7 @@ internal static class LifeStealPatch
     }
 }
 
-/// ----- EFFECTS ON THE ATTACK ITSELF -------------------------------------
+// ----- EFFECTS ON THE ATTACK ITSELF -------------------------------------
 
 /// The stamina and eitr an attack costs.  Both only ever touch the local
 /// player, so other players keep their own costs.
@@ -150,7 +150,7 @@ internal static class AttackEitrPatch
     }
 }
 
-/// ----- EFFECTS ON THE GEAR ----------------------------------------------
+// ----- EFFECTS ON THE GEAR ----------------------------------------------
 
 /// The maximum durability of an enhanced piece.
 [HarmonyPatch(typeof(ItemDrop.ItemData), nameof(ItemDrop.ItemData.GetMaxDurability), typeof(int))]
